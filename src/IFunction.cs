@@ -1,0 +1,10 @@
+namespace Dorvoza
+{
+    /// <summary>
+    /// Restrict reports whether the given license limits this function.
+    /// </summary>
+    public interface IFunction
+    {
+        bool Restrict(License lic);
+    }
+}

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
 using System.Windows.Media.Animation;
-using Dorvoza.Logging;
+using Logging;
 using System.Windows.Threading;
 using System.ComponentModel;
 

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Dorvoza.Logging;
+using Logging;
 using Dorvoza.Properties;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;

@@ -9,14 +9,14 @@ namespace Dorvoza {
     public RectangleLayer(int x, int y, int w, int h, bool reverse = false) : this(new Envelope(x, y, w, h), reverse) {
     }
     public RectangleLayer(Envelope envelope, bool reverse = false) {
-      // reverse selects Outside, meaning the area outside the rectangle is the active region.
-      Boundary = (reverse) ? Boundary.Outside : Boundary.Inside;
+      // reverse selects ExcludesRectangle, meaning the area outside the rectangle is the active region.
+      Boundary = (reverse) ? Boundary.ExcludesRectangle : Boundary.InsideOfRectangle;
       Envelope = envelope;
     }
 
     public override Layer Clone() {
       // Boundary is passed as false here and then overwritten from this layer, so the clone keeps
-      // an Outside boundary too.
+      // an ExcludesRectangle boundary too.
       var ret = new RectangleLayer(m_Envelope.Clone(), false);
       ret.Boundary  = this.Boundary;
       ret.TimeRange = this.TimeRange.Clone();

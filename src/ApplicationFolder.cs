@@ -234,17 +234,15 @@ namespace Dorvoza
         /// <returns>書き込み権がある時はTrue</returns>
         public static bool HasWriteAccessToFolder(string folderPath)
         {
-            // Reading the access control list only proves the caller can read the folder's
-            // security settings; no write is tried.
             try
             {
-                //フォルダのアクセス権を取得
-                System.IO.Directory.GetAccessControl(folderPath);
+                //一時ファイルを作って消してみる
+                using (File.Create(Path.Combine(folderPath, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose)) { }
                 return true;
             }
-            catch (UnauthorizedAccessException)
+            catch (Exception x) when (x is IOException || x is UnauthorizedAccessException)
             {
-                //アクセス拒否例外が発生した時は書き込み権がない
+                //作れない時は書き込み権がない
                 return false;
             }
         }

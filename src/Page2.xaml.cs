@@ -321,7 +321,7 @@ namespace Dorvoza {
             dlg.Boundary = layer.Boundary;
             dlg.TimeRange = layer.TimeRange;
             dlg.Adjust = layer.Adjust;
-            if (dlg.ShowDialog("領域追加") == DialogReturn.OK) {
+            if (dlg.ShowDialog("領域追加") == LayerDialog.Result.OK) {
                 switch (dlg.Boundary) {
                 case Boundary.InsideOfRectangle: layer = new RectangleLayer(env, false); break;
                 case Boundary.ExcludesRectangle: layer = new RectangleLayer(env, true); break;
@@ -359,7 +359,7 @@ namespace Dorvoza {
             dlg.Boundary = layer.Boundary;
             dlg.TimeRange = layer.TimeRange;
             dlg.Adjust = layer.Adjust;
-            if (dlg.ShowDialog("領域変更") == DialogReturn.OK) {
+            if (dlg.ShowDialog("領域変更") == LayerDialog.Result.OK) {
                 layer.TimeRange = dlg.TimeRange;
                 layer.Adjust = dlg.Adjust;
                 ListLayer.Items.Refresh();

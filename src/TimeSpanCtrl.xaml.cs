@@ -188,7 +188,7 @@ namespace Dorvoza
 
                     double Top = TimeSpanCanvas.ActualHeight - height;
 
-                    Line l1 = new Line()
+                    System.Windows.Shapes.Line l1 = new System.Windows.Shapes.Line()
                     {
                         X1 = left,
                         Y1 = 0,
@@ -201,7 +201,7 @@ namespace Dorvoza
                     TimeSpanCanvas.Children.Add(l1);
 
 
-                    Line ln2 = new Line()
+                    System.Windows.Shapes.Line ln2 = new System.Windows.Shapes.Line()
                     {
                         X1 = left,
                         Y1 = Top,
@@ -270,7 +270,7 @@ namespace Dorvoza
                         nowArrowHead.Style = ms; 
                         TimeSpanCanvas.Children.Add(nowArrowHead);
                     }
-                    Line nowLine = new Line()
+                    System.Windows.Shapes.Line nowLine = new System.Windows.Shapes.Line()
                     {
                         X1 = actualPos,
                         Y1 = 1,
@@ -295,7 +295,7 @@ namespace Dorvoza
                         TimeSpanCanvas.Children.Add(nowArrowHeadEnd);
                     }
 
-                    Line nowLineEnd= new Line()
+                    System.Windows.Shapes.Line nowLineEnd= new System.Windows.Shapes.Line()
                     {
                         X1 = actualPos,
                         Y1 = topPos,

@@ -113,9 +113,9 @@ namespace Dorvoza
             // 「検知の境界形状」の表示有無
             if ( add_mode )
             {
-                // When adding, the whole shape row is hidden. When editing, only the combo box is
-                // hidden, so the shape is shown read-only in BoundaryText.
-                this.BoundaryGrid.Visibility = Visibility.Collapsed;
+                // When adding, the shape is chosen in the combo box, so BoundaryText is hidden.
+                // When editing, only the combo box is hidden, so the shape is shown read-only.
+                this.BoundaryText.Visibility = Visibility.Collapsed;
             }
             else
             {

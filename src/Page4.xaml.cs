@@ -244,9 +244,9 @@ namespace Dorvoza
             }
 
             // The current choices are saved by Source, not by index, because the list may change
-            // when the bindings are reset.
-            string eventsoundsource = m_Camera.Configuration.Sounds.SoundData[EventSound.SelectedIndex].Source;
-            string alarmsoundsource = m_Camera.Configuration.Sounds.SoundData[AlarmSound.SelectedIndex].Source;
+            // when the bindings are reset. With no selection (empty list) the stored Source stays.
+            string eventsoundsource = (EventSound.SelectedIndex >= 0) ? m_Camera.Configuration.Sounds.SoundData[EventSound.SelectedIndex].Source : m_Camera.Configuration.Sounds.OnEvent.Source;
+            string alarmsoundsource = (AlarmSound.SelectedIndex >= 0) ? m_Camera.Configuration.Sounds.SoundData[AlarmSound.SelectedIndex].Source : m_Camera.Configuration.Sounds.OnAlarm.Source;
 
             foreach (string source in d.Dialog.FileNames)
             {
@@ -270,9 +270,11 @@ namespace Dorvoza
                 Logging.Log.Debug("sound combo box clear binding...");
                 // The XAML binding is dropped before ItemsSource is assigned directly.
                 System.Windows.Data.BindingOperations.ClearBinding(EventSound, ComboBox.ItemsSourceProperty);
+                System.Windows.Data.BindingOperations.ClearBinding(AlarmSound, ComboBox.ItemsSourceProperty);
 
                 Logging.Log.Debug("sound combo box re-binding...");
                 EventSound.ItemsSource = m_Camera.Configuration.Sounds.SoundData;
+                AlarmSound.ItemsSource = m_Camera.Configuration.Sounds.SoundData;
                 Logging.Log.Debug("...done");
             }
             catch (System.Exception ex)

@@ -14,13 +14,16 @@ namespace Dorvoza
     /// <summary>
     /// Interaction logic for LicenseOrderAcceptDialog.xaml
     /// </summary>
-    public partial class LicenseOrderAcceptDialog : System.Windows.Window {
+    public partial class LicenseOrderAcceptDialog : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        private string m_Message;
         /// <summary>
         /// Text shown in MessagePanel through the Message binding. Set it before the window is
         /// shown, because the panel is captured on load.
         /// </summary>
         public string Message {
-            get; set;
+            get { return m_Message; }
+            set { m_Message = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("Message")); }
         }
         public System.Drawing.Bitmap HardCopy {
             get;

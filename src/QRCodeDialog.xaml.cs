@@ -37,10 +37,12 @@ namespace Dorvoza
             var writer = new ZXing.QrCode.QRCodeWriter();
             var qr_writer = new ZXing.BarcodeWriter {
                 Format = ZXing.BarcodeFormat.QR_CODE,
-                Options = new ZXing.Common.EncodingOptions {
+                // UTF-8, because ZXing's default byte encoding (ISO-8859-1) drops Japanese text.
+                Options = new ZXing.QrCode.QrCodeEncodingOptions {
                     Height = height,
                     Width = width,
-                    Margin = margin
+                    Margin = margin,
+                    CharacterSet = "UTF-8"
                 }
             };
             // Width, height and margin are passed to ZXing as given. The module size is chosen by

@@ -5,7 +5,7 @@ using System.Reflection;
 namespace Dorvoza.Properties
 {
     /// <summary>
-    /// The resources built into the program (Properties/*.png, Properties/*.xml as embedded resources).
+    /// The resources built into the program (Properties/*.png, *.xml, *.txt as embedded resources).
     /// </summary>
     internal static class Resources
     {
@@ -37,6 +37,20 @@ namespace Dorvoza.Properties
             get
             {
                 using (var reader = new StreamReader(Open("known_ipcamera_v2.xml")))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The licence terms text shown on the licence window.
+        /// </summary>
+        internal static string EULA
+        {
+            get
+            {
+                using (var reader = new StreamReader(Open("EULA.txt")))
                 {
                     return reader.ReadToEnd();
                 }

@@ -382,8 +382,9 @@ namespace Dorvoza
                 Logging.Log.Debug("...delete all files");
                 foreach (var file in files)
                 {
-                    var ext = Path.GetExtension(file);
-                    // Only these lowercase extensions are removed; other files in the folder stay.
+                    var ext = Path.GetExtension(file).ToLower();
+                    // Only these extensions, in any letter case, are removed; other files in the
+                    // folder stay.
                     if(
                         ext.Equals(".jpg") ||
                         ext.Equals(".mp4") ||

@@ -22,6 +22,8 @@ namespace Dorvoza.Properties
         public string MSG_DONOT_QUIT_WHILE_FINDING { get { return "カメラの検索中は終了できません。検索が終わるか停止してから終了してください。"; } }
         public string MSG_FAIL_CONNECT_DEVICE { get { return "カメラに接続できませんでした。詳しくはログをご覧ください。\n\n{0}"; } }
         public string MSG_FAIL_LICENSE_PRODUCT { get { return "このライセンスはこのパソコンのものではありません。"; } }
+        public string MSG_FAIL_LICENSE_KEY { get { return "ライセンスを確かめる公開鍵がこのプログラムに入っていないため、ライセンスを確かめられません。"; } }
+        public string MSG_FAIL_LICENSE_SIGNATURE { get { return "ライセンスファイルの署名が正しくありません。"; } }
         public string MSG_FAIL_LICENSE_TIME { get { return "ライセンスの登録日時が正しくありません。パソコンの時計をご確認ください。"; } }
         public string MSG_FAIL_READ_LICENSE { get { return "ライセンスを読み込めませんでした。\n\n{0}"; } }
         public string MSG_FAIL_READ_SETTINGS { get { return "設定を読み込めませんでした。\n\n{0}"; } }

@@ -42,5 +42,20 @@ namespace Dorvoza.Properties
                 }
             }
         }
+
+        /// <summary>
+        /// The maker's RSA public key (RSAKeyValue XML) that licence files are signed for; it ships
+        /// as a placeholder, so no licence file verifies with this build.
+        /// </summary>
+        internal static string license_public_key
+        {
+            get
+            {
+                using (var reader = new StreamReader(Open("license_public_key.txt")))
+                {
+                    return reader.ReadToEnd().Trim();
+                }
+            }
+        }
     }
 }

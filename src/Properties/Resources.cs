@@ -14,6 +14,14 @@ namespace Dorvoza.Properties
             return Assembly.GetExecutingAssembly().GetManifestResourceStream("Dorvoza.Properties." + name);
         }
 
+        private static string ReadText(string name)
+        {
+            using (var reader = new StreamReader(Open(name)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         /// <summary>
         /// The camera picture shown until a snapshot arrives.
         /// </summary>
@@ -36,10 +44,7 @@ namespace Dorvoza.Properties
         {
             get
             {
-                using (var reader = new StreamReader(Open("known_ipcamera_v2.xml")))
-                {
-                    return reader.ReadToEnd();
-                }
+                return ReadText("known_ipcamera_v2.xml");
             }
         }
 
@@ -50,10 +55,19 @@ namespace Dorvoza.Properties
         {
             get
             {
-                using (var reader = new StreamReader(Open("EULA.txt")))
-                {
-                    return reader.ReadToEnd();
-                }
+                return ReadText("EULA.txt");
+            }
+        }
+
+        /// <summary>
+        /// The maker's RSA public key (RSAKeyValue XML) that licence files are signed for; it ships
+        /// as a placeholder, so no licence file verifies with this build.
+        /// </summary>
+        internal static string license_public_key
+        {
+            get
+            {
+                return ReadText("license_public_key.txt").Trim();
             }
         }
     }

@@ -10,24 +10,23 @@ namespace Dorvoza.Tests
 {
     public class SettingsTests
     {
-        // Camera (and Configuration) can't be serialized under Mono: RectangleLayer overrides
-        // Draw(Canvas), so the type does not load there. SearchCondition is a settings file with a password.
         [Fact]
         public void SettingsAreStoredWithoutPlainPasswordAndReadBack()
         {
             var path = Path.GetTempFileName();
             try
             {
-                var condition = new SearchCondition { FindH264 = true, User = "admin", Password = "pa55-word", IPAddress = "192.168.0.10", Port = "8080" };
-                Serializable.StoreAs(path, typeof(SearchCondition), condition);
+                var camera = new Camera("玄関") { Location = "rtsp://127.0.0.1:8554/live", User = "admin", Password = "pa55-word" };
+                camera.Configuration.SpotDetection.Layers.Add(new EllipseLayer(new Envelope(1, 2, 30, 40), true));
+                Serializable.StoreAs(path, typeof(Camera), camera);
                 Assert.DoesNotContain("pa55-word", File.ReadAllText(path));
 
-                var read = Serializable.Load(path, typeof(SearchCondition)) as SearchCondition;
-                Assert.Equal(new object[] { true, "admin", "pa55-word", "192.168.0.10", 8080, path },
-                    new object[] { read.FindH264, read.User, read.Password, read.IPAddress, read.PortNumber, read.Path });
+                var read = Serializable.Load(path, typeof(Camera)) as Camera;
+                Assert.Equal(new object[] { "玄関", "rtsp://127.0.0.1:8554/live", "admin", "pa55-word", path, Boundary.ExcludesEllipse },
+                    new object[] { read.Name, read.Location, read.User, read.Password, read.Path, read.Configuration.SpotDetection.Layers[0].Boundary });
 
-                File.WriteAllText(path, "<?xml version=\"1.0\"?><SearchCondition><User>cut off");
-                Assert.Throws<InvalidOperationException>(() => Serializable.Load(path, typeof(SearchCondition)));
+                File.WriteAllText(path, "<?xml version=\"1.0\"?><Camera><User>cut off");
+                Assert.Throws<InvalidOperationException>(() => Serializable.Load(path, typeof(Camera)));
             }
             finally
             {
@@ -75,22 +74,24 @@ namespace Dorvoza.Tests
             }
         }
 
-        // Configuration.Restrict itself can't run under Mono (SpotDetection.Restrict names RectangleLayer,
-        // see above); these are the restrictions it calls.
         [Fact]
         public void RestrictSwitchesOffWhatTheLicenceLacks()
         {
             foreach (var expired in new[] { false, true })
             {
                 var lic = new License { Edition = Edition.Pro, ExpirationDate = DateTime.Now.AddDays(expired ? -1 : 30) };
-                var record = new Record { SeriesPhoto = true };
-                var mail = new Mail { Timing = EventAction.Timing.OnNoMotion };
-                var line = new Line { IsEnabled = true, AttachImage = true };
-                Assert.Equal(new[] { expired, expired, expired }, new[] { record.Restrict(lic), mail.Restrict(lic), line.Restrict(lic) });
+                var config = new Configuration { BeginMonitorOnStartup = true };
+                config.Record.SeriesPhoto = true;
+                config.Mail.Timing = EventAction.Timing.OnNoMotion;
+                config.Line.IsEnabled = config.Line.AttachImage = true;
+                config.SpotDetection.IsEnabled = true;
+                config.SpotDetection.Layers.Add(new PolygonLayer(new Envelope(0, 0, 10, 10), false));
+                config.Restrict(lic);
 
                 var on = !expired;
-                Assert.Equal(new object[] { on, on, on, on, on, on, on ? EventAction.Timing.OnNoMotion : EventAction.Timing.OnEventEnd },
-                    new object[] { record.IsEnabled, record.VideoSubFolder, record.SeriesPhoto, mail.AttachImage, line.IsEnabled, line.AttachImage, mail.Timing });
+                Assert.Equal(new object[] { on ? 10 : 0, on, on, on, on, on, on, on, on, on ? 1 : 0, on ? EventAction.Timing.OnNoMotion : EventAction.Timing.OnEventEnd },
+                    new object[] { config.ThumbnailRefresh, config.BeginMonitorOnStartup, config.Record.IsEnabled, config.Record.VideoSubFolder, config.Record.SeriesPhoto,
+                        config.Mail.AttachImage, config.Line.IsEnabled, config.Line.AttachImage, config.SpotDetection.IsEnabled, config.SpotDetection.Layers.Count, config.Mail.Timing });
             }
         }
     }

@@ -98,7 +98,7 @@ namespace Dorvoza
     /// <summary>
     /// このプロセスへのメッセージ 最小化
     /// </summary>
-    public static readonly int WM_LORBETIA_MINIMIZE = WindowsUtil.RegisterWindowMessage("MSG_LORBETIA_MAXIMIZE");
+    public static readonly int WM_LORBETIA_MINIMIZE = WindowsUtil.RegisterWindowMessage("MSG_LORBETIA_MINIMIZE");
 
     /// <summary>
     /// アプリケーションの構成情報であるアプリケーション・コンフィグレーション・インスタンス
@@ -433,6 +433,7 @@ namespace Dorvoza
           StartupTrace.Add("...try recover");
           File.Delete(config_path);
           config_path = ApplicationFolder.AppConfigFile;
+          m_Config = Serializable.Load(config_path, typeof(AppConfig)) as AppConfig;
         }
         catch (Exception y)
         {

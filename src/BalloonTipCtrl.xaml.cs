@@ -3,33 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Windows.Media.Animation;
 
 namespace Dorvoza
 {
-    /// <summary>
-    /// Notification message icon.
-    /// </summary>
-    public enum BalloonTipIcon
-    {
-        System,
-        Hint,
-        Info,
-        Alert
-    }
-
-    /// <summary>
-    /// Notification message click action.
-    /// </summary>
-    public enum BalloonClickAction
-    {
-        None,   // Nothing happens
-        Close,  // Close balloon
-    }
-    
-    public delegate void BalloonClosingCallback(object src);
-    
     /// <summary>
     /// Balloon tip shown from the taskbar icon.
     /// </summary>

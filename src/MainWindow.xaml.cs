@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -303,7 +303,7 @@ namespace Dorvoza
 					{
 						bool already_read = false;
 						// If LoadTrash failed, m_Trash may be null. All messages then count as
-						// unread, and TrashMessage would fail on them.
+						// unread, and TrashMessage tries to load it again.
 						if (m_Trash != null)
 						{
 							foreach (TrashedMessage trashed in m_Trash.Messages)
@@ -667,6 +667,7 @@ namespace Dorvoza
 				return;
 			}
 
+			if (m_Trash == null) LoadTrash();
 			TrashedMessage found = null;
 			foreach (TrashedMessage d in m_Trash.Messages)
 			{
@@ -972,9 +973,8 @@ namespace Dorvoza
 						// checks.
 						long size = (long)w * h * 4;
 						// Rejects non-positive sizes, sizes that do not fit the int arguments used
-						// below, and payloads too short to hold the pixels. The pixel data is read
-						// starting at offset 8 here.
-						if (w <= 0 || h <= 0 || size > int.MaxValue || 8 + size > data.cbData)
+						// below, and payloads too short to hold the pixels after the 12-byte header.
+						if (w <= 0 || h <= 0 || size > int.MaxValue || 12 + size > data.cbData)
 						{
 							Logging.Log.Warn("invalid snapshot size {0}x{1} ({2} bytes)", w, h, data.cbData);
 							return IntPtr.Zero;
@@ -984,7 +984,7 @@ namespace Dorvoza
 						// stay alive until the bitmap is disposed, and it is freed only after
 						// that.
 						IntPtr bits = Marshal.AllocHGlobal(w * h * 4);
-						IntPtr iper = new IntPtr(data.lpData.ToInt32() + 8);
+						IntPtr iper = new IntPtr(data.lpData.ToInt32() + 12);
 						System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(w, h, w * 4, System.Drawing.Imaging.PixelFormat.Format32bppRgb, bits);
 
 						WindowsUtil.CopyMemory(bits, iper, w * h * 4);
@@ -1082,6 +1082,7 @@ namespace Dorvoza
 					{
 						File.Delete(search_file);
 						search_file = ApplicationFolder.SearchConditionsFile;
+						m_SearchCond = Serializable.Load(search_file, typeof(SearchCondition)) as SearchCondition;
 					}
 					catch (Exception sex)
 					{

@@ -68,15 +68,14 @@ namespace Dorvoza
         }
 
         /// <summary>
-        /// The pointer's position on the screen, in the window's device-independent units.
+        /// The pointer's position relative to the window (it is read from the system, so it is
+        /// current during a drag too).
         /// </summary>
         public static Point GetCursorPosition(Window window)
         {
             POINT p;
             GetCursorPos(out p);
-            var source = PresentationSource.FromVisual(window);
-            var point = new Point(p.X, p.Y);
-            return (source == null) ? point : source.CompositionTarget.TransformFromDevice.Transform(point);
+            return window.PointFromScreen(new Point(p.X, p.Y));
         }
 
         /// <summary>

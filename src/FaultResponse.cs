@@ -32,15 +32,13 @@ namespace Dorvoza
             XmlNodeList codeList = resp.GetElementsByTagName(ns + CODE);
             if (codeList.Count == 1)
             {
-                var valueList = (codeList[0] as XmlElement).GetElementsByTagName(ns + VALUE);
-                // GetElementsByTagName searches all descendants, so a Value nested inside Subcode
-                // is also counted; when both exist the count is two and Code stays null.
-                if (valueList.Count == 1) { m_Code = valueList[0].InnerText; }
+                // Code's own Value and Subcode's Value: the indexer looks at direct children only.
+                var code = codeList[0] as XmlElement;
+                var value = code[ns + VALUE];
+                if (value != null) { m_Code = value.InnerText; }
 
-                var subcodeList = (codeList[0] as XmlElement).GetElementsByTagName(ns + SUBCODE);
-                // Subcode holds the concatenated text of all its descendants, including any nested
-                // Value.
-                if (subcodeList.Count == 1) { m_Subcode = subcodeList[0].InnerText; }
+                var subvalue = code[ns + SUBCODE]?[ns + VALUE];
+                if (subvalue != null) { m_Subcode = subvalue.InnerText; }
             }
 
             XmlNodeList reasonList = resp.GetElementsByTagName(ns + REASON);

@@ -65,6 +65,13 @@ namespace Dorvoza
                 Logging.Log.Debug("MJPG_Snapshot_Begin failed: {0}", e.Message);
                 m_Updating = false;
             }
+            // A failed Begin keeps no session, so its handle is freed here (the error callback
+            // may already have done so).
+            if (!m_Updating && m_hSnapshot != IntPtr.Zero)
+            {
+                Marshal.FreeCoTaskMem(m_hSnapshot);
+                m_hSnapshot = IntPtr.Zero;
+            }
         }
 
         /// <summary>

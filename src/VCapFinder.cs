@@ -104,11 +104,12 @@ namespace Dorvoza {
             for( int i = 0; i < count; i++ ) {
                 int width = 0, height = 0, fps = 0;
                 StringBuilder fourcc = new StringBuilder( 255 );
+                bool got = false;
                 try {
-                    // The return value is ignored, so a failed call still adds a profile of 0x0 at
-                    // 0 fps with an empty SubType.
-                    VCap_GetProfile( path, i, ref width, ref height, ref fps, fourcc );
+                    got = VCap_GetProfile( path, i, ref width, ref height, ref fps, fourcc );
                 } catch( Exception e ) { Logging.Log.Debug( "VCap_GetProfile failed: {0}", e.Message ); }
+                // A profile that could not be read is skipped.
+                if( !got ) { continue; }
                 Logging.Log.Debug( "...[{0,2}] {1} {2}x{3} {4}fps", i, fourcc.ToString(), width, height, fps );
                 var profile = new VideoProfile();
                 profile.VideoWidth = width;

@@ -16,7 +16,9 @@ namespace Dorvoza
         public static void Shine(TextBlock icon, int milliseconds)
         {
 #pragma warning disable 618
-            icon.BitmapEffect = new OuterGlowBitmapEffect();
+            // Of the bitmap effects, net40 and later still render only the drop shadow and blur;
+            // a shadow without depth is a glow.
+            icon.BitmapEffect = new DropShadowBitmapEffect() { ShadowDepth = 0, Softness = 0.5, Color = System.Windows.Media.Colors.DeepSkyBlue };
             DispatcherTimer timer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(milliseconds) };
             timer.Tick += (s, e) =>
             {

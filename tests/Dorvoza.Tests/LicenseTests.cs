@@ -52,23 +52,29 @@ namespace Dorvoza.Tests
             Assert.StartsWith("BIOS.SerialNumber: ", Certificate.Dump("BIOS", "SerialNumber"));
         }
 
-        [Theory]
-        [InlineData(Edition.Pro, false, int.MaxValue, true, true)]
-        [InlineData(Edition.Free, false, int.MaxValue, true, true)]
-        [InlineData(Edition.Lite, false, 2, true, false)]
-        [InlineData(Edition.Upgrade, false, 1, false, false)]
-        [InlineData(Edition.OEM1, false, 1, false, false)]
-        [InlineData(Edition.Pro, true, 1, false, false)]
-        [InlineData(Edition.Free, true, 1, false, false)]
-        [InlineData(Edition.Lite, true, 1, false, false)]
-        public void AvailabilityFollowsEditionAndExpiry(Edition edition, bool expired, int cameras, bool record, bool commands)
+        // A Fact, not a Theory: xunit under Mono skips theories whose data names the program's
+        // types, since it can't read the WPF attributes of Dorvoza.exe.
+        [Fact]
+        public void AvailabilityFollowsEditionAndExpiry()
         {
-            var lic = new License { Edition = edition, ExpirationDate = DateTime.Now.AddDays(expired ? -1 : 30) };
-            Assert.Equal(cameras, Availability.Get(lic, IntCaps.CAMERA_COUNT));
-            Assert.Equal(record, Availability.Get(lic, BoolCaps.SAVE_VIDEO_FILE));
-            Assert.Equal(record, Availability.Get(lic, BoolCaps.MINIMIZE_NOTIFY_ICON));
-            Assert.Equal(commands, Availability.Get(lic, BoolCaps.COMMANDS));
-            Assert.Equal(commands, Availability.Get(lic, BoolCaps.SPOT_DETECT_POLYGON));
+            var cases = new object[][]
+            {
+                new object[] { Edition.Pro, false, int.MaxValue, true, true },
+                new object[] { Edition.Free, false, int.MaxValue, true, true },
+                new object[] { Edition.Lite, false, 2, true, false },
+                new object[] { Edition.Upgrade, false, 1, false, false },
+                new object[] { Edition.OEM1, false, 1, false, false },
+                new object[] { Edition.Pro, true, 1, false, false },
+                new object[] { Edition.Free, true, 1, false, false },
+                new object[] { Edition.Lite, true, 1, false, false },
+            };
+            foreach (var c in cases)
+            {
+                var lic = new License { Edition = (Edition)c[0], ExpirationDate = DateTime.Now.AddDays((bool)c[1] ? -1 : 30) };
+                Assert.Equal(new[] { c[0], c[1], c[2], c[3], c[3], c[4], c[4] }, new object[] { lic.Edition, lic.Expired,
+                    Availability.Get(lic, IntCaps.CAMERA_COUNT), Availability.Get(lic, BoolCaps.SAVE_VIDEO_FILE), Availability.Get(lic, BoolCaps.MINIMIZE_NOTIFY_ICON),
+                    Availability.Get(lic, BoolCaps.COMMANDS), Availability.Get(lic, BoolCaps.SPOT_DETECT_POLYGON) });
+            }
         }
     }
 }

@@ -82,5 +82,23 @@ namespace Dorvoza.Tests
             }
             finally { Environment.SetEnvironmentVariable("LORBETIA5_VCAP_DEVICES", null); }
         }
+
+        [Fact]
+        public void VCapFinderFindsEachDeviceWithItsReadableProfiles()
+        {
+            Environment.SetEnvironmentVariable("LORBETIA5_VCAP_DEVICES", "Cam A|pathA|640x480@30,bad,320x240@15/MJPG;Cam B|pathB|1280x720@25;No path");
+            try
+            {
+                var finder = new VCapFinder();
+                var found = new System.Collections.Generic.List<FindResult>();
+                finder.Found += (o, e) => found.Add(e.Result);
+                finder.Find();
+                Assert.Equal(2, finder.Duty);
+                Assert.Equal(new[] { "Cam A pathA 640x480 320x240 MJPG", "Cam B pathB 1280x720" }, found.ConvertAll(r =>
+                    r.Name + " " + r.Location + string.Concat(r.Profiles.ConvertAll(p => " " + p.VideoWidth + "x" + p.VideoHeight + (p.SubType == "MJPG" ? " MJPG" : "")))));
+                Assert.All(found, r => Assert.Equal(CameraType.VideoCaptureDevice, r.CameraType));
+            }
+            finally { Environment.SetEnvironmentVariable("LORBETIA5_VCAP_DEVICES", null); }
+        }
     }
 }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Dorvoza.Tests
 {
-    public class SerializableTests
+    public class TimeRangeTests
     {
         [Fact]
         public void TimeRangeIsInAtItsEdges()

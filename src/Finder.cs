@@ -30,8 +30,16 @@ namespace Dorvoza
         public virtual int Duty { get { return 0; } }
         public virtual int Work { get { return 0; } }
 
-        public abstract void Abort();
+        /// <summary>
+        /// Asks Find to stop before its next item.
+        /// </summary>
+        public virtual void Abort()
+        {
+            m_Aborted = true;
+        }
         public abstract void Find();
+
+        protected bool m_Aborted;
 
         protected void NotifyBegin()
         {

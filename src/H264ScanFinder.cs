@@ -37,10 +37,6 @@ namespace Dorvoza
             m_Cameras = KnownIPCamera.LoadByEncoding(IPCameraEncoding.H264).Extends;
         }
 
-        public override void Abort()
-        {
-            m_Break = true;
-        }
 
         public override void Find()
         {
@@ -49,7 +45,7 @@ namespace Dorvoza
             NotifyBegin();
             foreach (IPCamera camera in m_Cameras)
             {
-                if (m_Break) { break; }
+                if (m_Aborted) { break; }
                 NotifyProgress(Duty, m_Work, camera.ToString());
                 Uri location = new Uri(string.Format("rtsp://{0}:{1}{2}", m_IP, m_Port, camera.Path));
                 VideoProfile profile = new VideoProfile();
@@ -340,6 +336,5 @@ namespace Dorvoza
         private int m_Port;
         private List<IPCamera> m_Cameras;
         private int m_Work;
-        private bool m_Break;
     }
 }

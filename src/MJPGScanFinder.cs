@@ -37,10 +37,6 @@ namespace Dorvoza
             }
         }
 
-        public override void Abort()
-        {
-            m_Break = true;
-        }
 
         public override void Find()
         {
@@ -49,7 +45,7 @@ namespace Dorvoza
             NotifyBegin();
             foreach (IPCamera camera in m_Cameras)
             {
-                if (m_Break) { break; }
+                if (m_Aborted) { break; }
                 NotifyProgress(Duty, m_Work, camera.ToString());
                 Uri location = new Uri(string.Format("http://{0}:{1}{2}", m_IP, m_Port, camera.Path));
                 if (Scan(camera.ToString(), location, User, Password, camera.Vendor, camera.Model))
@@ -105,6 +101,5 @@ namespace Dorvoza
         private int m_Port;
         private List<IPCamera> m_Cameras;
         private int m_Work;
-        private bool m_Break;
     }
 }

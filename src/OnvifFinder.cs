@@ -32,10 +32,6 @@ namespace Dorvoza
             m_Adapter = adapter;
         }
 
-        public override void Abort()
-        {
-            m_Break = true;
-        }
 
         public override void Find()
         {
@@ -47,7 +43,7 @@ namespace Dorvoza
                 var done = new HashSet<string>();
                 foreach (DiscoveryRespnose.PROBE_MATCH_INFO match in Discover())
                 {
-                    if (m_Break) { break; }
+                    if (m_Aborted) { break; }
                     if (match.xaddrs == null) { continue; }
                     string device = match.xaddrs.FirstOrDefault(x => Uri.TryCreate(x, UriKind.Absolute, out Uri u) && u.HostNameType == UriHostNameType.IPv4) ?? match.xaddrs[0];
                     if (!done.Add(device)) { continue; }
@@ -80,7 +76,7 @@ namespace Dorvoza
                 udp.Send(probe, probe.Length, DiscoveryEndPoint);
                 udp.Client.ReceiveTimeout = 500;
                 DateTime end = DateTime.Now.AddMilliseconds(PROBE_WAIT);
-                while (!m_Break && DateTime.Now < end)
+                while (!m_Aborted && DateTime.Now < end)
                 {
                     try
                     {
@@ -117,7 +113,7 @@ namespace Dorvoza
             ProfilesRespnose profiles = new ProfilesRespnose(Post(device, Envelope(GET_PROFILES, true)));
             foreach (ProfilesRespnose.OnvifProfileInfo info in profiles.OnvifProfiles)
             {
-                if (m_Break) { break; }
+                if (m_Aborted) { break; }
                 StreamUriRespnose stream = new StreamUriRespnose(Post(device, Envelope(string.Format(GET_STREAM_URI, SecurityElement.Escape(info.Token)), true)));
                 H264FindResult result = new H264FindResult(name + " " + info.Name, stream.Uri, User, Password);
                 result.CameraType = CameraType.OnvifCamera;
@@ -218,6 +214,5 @@ namespace Dorvoza
         private NetworkAdapter m_Adapter;
         private TimeSpan m_Offset;
         private int m_Work;
-        private bool m_Break;
     }
 }

@@ -24,6 +24,8 @@ namespace Dorvoza.Tests
                 var read = Serializable.Load(path, typeof(Camera)) as Camera;
                 Assert.Equal(new object[] { "玄関", "rtsp://127.0.0.1:8554/live", "admin", "pa55-word", path, Boundary.ExcludesEllipse },
                     new object[] { read.Name, read.Location, read.User, read.Password, read.Path, read.Configuration.SpotDetection.Layers[0].Boundary });
+                Assert.NotEqual("", read.Configuration.Record.VideoFolder);
+                Assert.Equal(camera.Configuration.Record.VideoFolder, read.Configuration.Record.VideoFolder);
 
                 File.WriteAllText(path, "<?xml version=\"1.0\"?><Camera><User>cut off");
                 Assert.Throws<InvalidOperationException>(() => Serializable.Load(path, typeof(Camera)));

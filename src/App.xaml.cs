@@ -252,6 +252,15 @@ namespace Dorvoza
     }
 
     /// <summary>
+    /// The find panel's IP and port boxes bind with UpdateSourceTrigger=PropertyChanged to
+    /// setters that normalise the text; they keep what is typed only with WPF 4.0's behaviour.
+    /// </summary>
+    public App()
+    {
+      FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
+    }
+
+    /// <summary>
     /// このプロダクトの起動処理
     /// </summary>
     /// <param name="sender"></param>

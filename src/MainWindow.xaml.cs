@@ -3103,6 +3103,14 @@ namespace Dorvoza
 			EnableFindButton();
 		}
 
+		private void AdapterBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (AdapterBox.SelectedIndex >= 0)
+			{
+				m_SearchCond.NetworkAdapterIndex = AdapterBox.SelectedIndex;
+			}
+		}
+
 		private void EnableIPPanel()
 		{
 			CheckONVIF.IsEnabled = (Radio_H264.IsChecked.Value) ? true : false;

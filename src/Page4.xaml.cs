@@ -124,8 +124,8 @@ namespace Dorvoza
         
         private void EventPlay_Click(object sender, RoutedEventArgs e)
         {
-            // This assumes a valid selection; with an empty list SelectedIndex is -1 and indexing
-            // throws.
+            // With an empty list SelectedIndex is -1, and there is nothing to play.
+            if (EventSound.SelectedIndex < 0) return;
             String path = System.IO.Path.Combine(ApplicationFolder.SoundDirectory,m_Camera.Configuration.Sounds.SoundData[EventSound.SelectedIndex].Source);
             PlaySound(path, EventAlias, (int)SliderEvent.Value, RepeatEvent.IsChecked.Value);
         }
@@ -137,6 +137,7 @@ namespace Dorvoza
 
         private void AlarmPlay_Click(object sender, RoutedEventArgs e)
         {
+            if (AlarmSound.SelectedIndex < 0) return;
             String path = System.IO.Path.Combine(ApplicationFolder.SoundDirectory,m_Camera.Configuration.Sounds.SoundData[AlarmSound.SelectedIndex].Source);
             PlaySound(path, AlarmAlias, (int)SliderAlarm.Value, RepeatAlarm.IsChecked.Value);
         }

@@ -388,6 +388,7 @@ namespace Dorvoza
           if (hr != 0)
           {
             MessageBox.Show("SendMessage(WM_LORBETIA_MAXIMIZE) failed 0x" + hr.ToString("X8"), "システム障害", MessageBoxButton.OK, MessageBoxImage.Warning);
+            Shutdown();
             return;
           }
 

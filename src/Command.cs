@@ -227,11 +227,13 @@ namespace Dorvoza {
 
 
         private void ProcessExited (object sender, EventArgs e) {
-            // m_Proc is replaced on every Execute, so a command that overlaps a previous one may
-            // report the newer process's exit code.
-            string message = string.Format ("exit code {0}", m_Proc.ExitCode);
+            // m_Proc is replaced on every Execute, so the exit code is read from the process that
+            // raised the event, which is then released.
+            Process proc = (Process)sender;
+            string message = string.Format ("exit code {0}", proc.ExitCode);
             Logging.Log.Debug ("{0}", message);
-            CommandExecArgs args = new CommandExecArgs (m_Proc.ExitCode, message);
+            CommandExecArgs args = new CommandExecArgs (proc.ExitCode, message);
+            proc.Dispose ();
             CommandExecHandler exitedHandler = Exited;
             if (exitedHandler != null) {
                 exitedHandler (this, args);

@@ -166,10 +166,6 @@ namespace Dorvoza
         {
             (sender as TextBlock).BitmapEffect = null;
 
-            // Events are stopped before disposing, so no rescan is queued onto a window that is
-            // closing.
-            m_Watcher.EnableRaisingEvents = false;
-            m_Watcher.Dispose();
             Close();
 
             return;
@@ -177,6 +173,10 @@ namespace Dorvoza
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            // However the window closes, events are stopped before disposing, so no rescan is
+            // queued onto a closed window.
+            m_Watcher.EnableRaisingEvents = false;
+            m_Watcher.Dispose();
             Logging.Log.Info("イベント一覧画面を閉じました - {0}", m_Camera.Name);
         }
 

@@ -142,18 +142,21 @@ namespace Dorvoza
         }
 
         /// <summary>
-        /// Can be called again safely, because the handle is cleared after it is freed and a
+        /// Can be called again safely, because the handle is cleared before it is freed and a
         /// cleared handle skips all the work.
         /// </summary>
         public override void EndUpdateIcon()
         {
-            if (m_hSnapshot != IntPtr.Zero)
+            // The handle is taken and cleared in one step, so of two threads that end the
+            // session at once only one gets it.
+            IntPtr hSnapshot = Interlocked.Exchange(ref m_hSnapshot, IntPtr.Zero);
+            if (hSnapshot != IntPtr.Zero)
             {
                 try
                 {
                     StringBuilder buf = new StringBuilder(255);
                     // The native error text is read before End, while the handle is still valid.
-                    H264_Snapshot_GetLastError(m_hSnapshot, buf);
+                    H264_Snapshot_GetLastError(hSnapshot, buf);
                     if (buf.ToString().Length > 0)
                     {
                         Logging.Log.Error("H264_Snapshot error: {0}", buf.ToString());
@@ -171,11 +174,10 @@ namespace Dorvoza
                     NotifySnapshotEnd(m_Camera);
                     Logging.Log.Debug("H264_Snapshot_End - {0}", m_Camera.Name);
                     m_Updating = false;
-                    H264_Snapshot_End(m_hSnapshot);
+                    H264_Snapshot_End(hSnapshot);
                     // Freeing the memory comes only after End, because the library still uses the
                     // handle until then.
-                    Marshal.FreeCoTaskMem(m_hSnapshot);
-                    m_hSnapshot = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(hSnapshot);
                     m_Updating = false;
                 }
                 catch (Exception e)

@@ -133,13 +133,16 @@ namespace Dorvoza
         /// </summary>
         public override void EndUpdateIcon()
         {
-            if (m_hSnapshot != IntPtr.Zero)
+            // The handle is taken and cleared in one step, so of two threads that end the
+            // session at once only one gets it.
+            IntPtr hSnapshot = Interlocked.Exchange(ref m_hSnapshot, IntPtr.Zero);
+            if (hSnapshot != IntPtr.Zero)
             {
                 try
                 {
                     StringBuilder buf = new StringBuilder(255);
                     // The last native error is read while the handle is still open.
-                    MJPG_Snapshot_GetLastError(m_hSnapshot, buf);
+                    MJPG_Snapshot_GetLastError(hSnapshot, buf);
                     if (buf.ToString().Length > 0)
                     {
                         Logging.Log.Error("MJPG_Snapshot error: {0}", buf.ToString());
@@ -156,10 +159,9 @@ namespace Dorvoza
                     NotifySnapshotEnd(m_Camera);
                     Logging.Log.Debug("MJPG_Snapshot_End - {0}", m_Camera.Name);
                     m_Updating = false;
-                    MJPG_Snapshot_End(m_hSnapshot);
+                    MJPG_Snapshot_End(hSnapshot);
                     // The handle memory is freed only after End has released it.
-                    Marshal.FreeCoTaskMem(m_hSnapshot);
-                    m_hSnapshot = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(hSnapshot);
                     m_Updating = false;
                 }
                 catch (Exception e)

@@ -667,7 +667,8 @@ namespace Dorvoza
 				return;
 			}
 
-			if (m_Trash == null) LoadTrash();
+			// An unreadable trash file leaves nothing to mark.
+			if (m_Trash == null && !LoadTrash()) return;
 			TrashedMessage found = null;
 			foreach (TrashedMessage d in m_Trash.Messages)
 			{
@@ -1123,7 +1124,7 @@ namespace Dorvoza
 					}
 					catch (Exception sex)
 					{
-						throw new Exception(string.Format("ファイル修復失敗 {0} {1}", search_file, sex.Message));
+						throw new Exception(string.Format("ファイル修復失敗 {0} {1}", index_file, sex.Message));
 					}
 				}
 
@@ -1246,9 +1247,13 @@ namespace Dorvoza
 		private void StopFind()
 		{
 			m_BreakFind = true;
-			foreach (Finder finder in m_Finders)
+			// The find thread may still be filling m_Finders, so the list is read under its lock.
+			lock (m_Finders)
 			{
-				finder.Abort();
+				foreach (Finder finder in m_Finders)
+				{
+					finder.Abort();
+				}
 			}
 			m_FindThread.Join();
 			FindButton.Content = "検出...";
@@ -1263,7 +1268,7 @@ namespace Dorvoza
 		{
 			Logging.Log.Debug("カメラを検出しています...");
 
-			m_Finders.Clear();
+			lock (m_Finders) m_Finders.Clear();
 
 			NetworkAdapter adapter = m_SearchCond.SelectedAdapter;
 			Index index = Serializable.Load(ApplicationFolder.IndexFile, typeof(Index)) as Index;
@@ -1298,7 +1303,17 @@ namespace Dorvoza
 				string camera_file = Path.Combine(ApplicationFolder.BaseDirectory, ci.Path);
 				if (File.Exists(camera_file))
 				{
-					Camera camera = Serializable.Load(camera_file, typeof(Camera)) as Camera;
+					Camera camera;
+					try
+					{
+						camera = Serializable.Load(camera_file, typeof(Camera)) as Camera;
+					}
+					catch (Exception ex)
+					{
+						// A broken camera file is skipped, as LoadSettings does, and the scan goes on.
+						Logging.Log.Error("connect {0} failed {1}", ci.Name, ex.Message);
+						continue;
+					}
 
 					Logging.Log.Debug("connect {0}...", camera.Name);
 					this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() =>
@@ -1402,7 +1417,7 @@ namespace Dorvoza
 			Logging.Log.Debug("...IP Address: {0}", m_SearchCond.IPAddress);
 			Logging.Log.Debug("...Port: {0}", m_SearchCond.Port);
 
-			m_Finders.Clear();
+			lock (m_Finders) m_Finders.Clear();
 
 			NetworkAdapter adapter = m_SearchCond.SelectedAdapter;
 
@@ -1413,7 +1428,7 @@ namespace Dorvoza
 				usbFinder.Progress += new ProgressEventHandler(finder_Progress);
 				usbFinder.Begin += new BeginFindEventHandler(finder_Begin);
 				usbFinder.End += new EndFindEventHandler(finder_End);
-				m_Finders.Add(usbFinder);
+				lock (m_Finders) m_Finders.Add(usbFinder);
 			}
 
 			// ONVIF discovery runs only when H.264 and ONVIF are both chosen. The address scan
@@ -1427,7 +1442,7 @@ namespace Dorvoza
 				onvifFinder.Progress += new ProgressEventHandler(finder_Progress);
 				onvifFinder.Begin += new BeginFindEventHandler(finder_Begin);
 				onvifFinder.End += new EndFindEventHandler(finder_End);
-				m_Finders.Add(onvifFinder);
+				lock (m_Finders) m_Finders.Add(onvifFinder);
 			}
 
 			if (m_SearchCond.FindH264 && m_SearchCond.IPAddress.Length > 0)
@@ -1439,7 +1454,7 @@ namespace Dorvoza
 				scanFinder.Progress += new ProgressEventHandler(finder_Progress);
 				scanFinder.Begin += new BeginFindEventHandler(finder_Begin);
 				scanFinder.End += new EndFindEventHandler(finder_End);
-				m_Finders.Add(scanFinder);
+				lock (m_Finders) m_Finders.Add(scanFinder);
 			}
 
 			if (m_SearchCond.FindMJPG)
@@ -1451,7 +1466,7 @@ namespace Dorvoza
 				mjpgFinder.Progress += new ProgressEventHandler(finder_Progress);
 				mjpgFinder.Begin += new BeginFindEventHandler(finder_Begin);
 				mjpgFinder.End += new EndFindEventHandler(finder_End);
-				m_Finders.Add(mjpgFinder);
+				lock (m_Finders) m_Finders.Add(mjpgFinder);
 			}
 
 			// Total duty is the sum of the finders' Duty values. finder_End adds each Duty to the
@@ -2590,9 +2605,10 @@ namespace Dorvoza
 			Camera camera = (Camera)e.Argument;
 			try
 			{
-				// Waits up to 4 s. Monitor is cleared only when the wait does not throw.
+				// Waits up to 4 s. Monitor is cleared only when the wait does not throw, and on the
+				// UI thread, which checks and uses it.
 				camera.Monitor.WaitForExit(4000);
-				camera.Monitor = null;
+				this.Dispatcher.Invoke(new Action(() => camera.Monitor = null));
 			}
 			catch (Exception ex)
 			{
@@ -3229,8 +3245,9 @@ namespace Dorvoza
 			if (!App.Config.ShowNotifyBalloonOnLowDisk) return;
 
 			string root = Path.GetPathRoot( camera.Configuration.Record.VideoBaseFolder );
-			// Takes the drive letter from a root such as "D:\\" giving "D". A UNC path has no
-			// ":\\", so IndexOf returns -1 and Substring throws.
+			// Takes the drive letter from a root such as "D:\\" giving "D". A UNC or relative path
+			// has no ":\\" and no drive to check.
+			if (root.IndexOf(":\\") < 0) return;
 			string drive = root.Substring(0, root.IndexOf(":\\"));
 			DriveInfo di = new DriveInfo(drive);
 			

@@ -147,8 +147,8 @@ namespace Dorvoza {
             // than three parts.
             get { return m_Version.ToString(3); }
             // The Version string constructor needs at least major.minor, and it throws on other
-            // formats.
-            set { m_Version = new Version(value); }
+            // formats; a missing build part is taken as 0, so the getter can write three parts.
+            set { Version v = new Version(value); m_Version = new Version(v.Major, v.Minor, Math.Max(v.Build, 0)); }
         }
 
         public DateTime BuildDate { get; set; }
@@ -163,7 +163,7 @@ namespace Dorvoza {
             BuildDate = DateTime.Now;
         }
 
-        public string ToString() {
+        public override string ToString() {
             // The check is made on the three-part string, and the build date is appended in
             // minutes.
             if (Version.ToString().Length == 0) {

@@ -129,17 +129,20 @@ namespace Dorvoza
         }
 
         /// <summary>
-        /// Repeated calls are harmless because the handle is cleared after it is freed.
+        /// Repeated calls are harmless because the handle is cleared before it is freed.
         /// </summary>
         public override void EndUpdateIcon()
         {
-            if (m_hSnapshot != IntPtr.Zero)
+            // The handle is taken and cleared in one step, so of two threads that end the
+            // session at once only one gets it.
+            IntPtr hSnapshot = Interlocked.Exchange(ref m_hSnapshot, IntPtr.Zero);
+            if (hSnapshot != IntPtr.Zero)
             {
                 try
                 {
                     StringBuilder buf = new StringBuilder(255);
                     // The native error text is fetched before the session is ended.
-                    VCap_Snapshot_GetLastError(m_hSnapshot, buf);
+                    VCap_Snapshot_GetLastError(hSnapshot, buf);
                     if (buf.ToString().Length > 0)
                     {
                         Logging.Log.Error("VCap_Snapshot error: {0}", buf.ToString());
@@ -156,10 +159,9 @@ namespace Dorvoza
                     NotifySnapshotEnd(m_Camera);
                     Logging.Log.Debug("VCap_Snapshot_End - {0}", m_Camera.Name);
                     m_Updating = false;
-                    VCap_Snapshot_End(m_hSnapshot);
+                    VCap_Snapshot_End(hSnapshot);
                     // The handle is freed only after VCap_Snapshot_End returns.
-                    Marshal.FreeCoTaskMem(m_hSnapshot);
-                    m_hSnapshot = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(hSnapshot);
                     m_Updating = false;
                 }
                 catch (Exception e)

@@ -29,6 +29,22 @@ namespace Dorvoza.Tests
         }
 
         [Fact]
+        public void OverlappingRunsEachReportTheirOwnExitCode()
+        {
+            var cmd = new Command() { IsEnabled = true, WorkingDirectory = Path.GetTempPath(), Text = "/bin/sh -c \"sleep 1; exit 3\"" };
+            var codes = new System.Collections.Generic.List<int>();
+            var done = new CountdownEvent(2);
+            cmd.Exited += (s, e) => { lock (codes) codes.Add(e.Result); done.Signal(); };
+
+            Assert.True(cmd.Execute());
+            cmd.Text = "/bin/sh -c \"exit 4\"";
+            Assert.True(cmd.Execute());
+            Assert.True(done.Wait(10000));
+            codes.Sort();
+            Assert.Equal(new[] { 3, 4 }, codes);
+        }
+
+        [Fact]
         public void MissingProgramReportsErrorAndDisabledRunsNothing()
         {
             var cmd = new Command() { IsEnabled = true, WorkingDirectory = Path.GetTempPath(), Text = "/nonexistent/dorvoza-command -x" };

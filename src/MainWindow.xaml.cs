@@ -1408,8 +1408,8 @@ namespace Dorvoza
 			Logging.Log.Debug("...Network Adapter Count: {0}", m_SearchCond.AdapterData.Count);
 			foreach (NetworkAdapter item in m_SearchCond.AdapterData)
 			{
-				// SelectedAdapter is dereferenced here, so Find assumes an adapter is selected.
-				string mark = (item.ToString() == m_SearchCond.SelectedAdapter.ToString()) ? "*" : " ";
+				// With no adapter selected (a stored index past the list) none is marked.
+				string mark = (m_SearchCond.SelectedAdapter != null && item.ToString() == m_SearchCond.SelectedAdapter.ToString()) ? "*" : " ";
 				Logging.Log.Debug("......[{0}] {1}", mark, item);
 			}
 			Logging.Log.Debug("...User: {0}", m_SearchCond.User);

@@ -159,14 +159,13 @@ namespace Dorvoza
                 return;
             }
 
-            // H264Profile is required even for H.265 profiles, so an H.265 entry without it is
-            // dropped.
+            // H264Profile is required for H.264 profiles only; an H.265 entry has none.
             vencList = vConf.GetElementsByTagName(nsw + H264PROF);
             if ( vencList.Count > 0 )
             {
                 pro.H264Prof = vencList[0].InnerText;
             }
-            else
+            else if ( pro.VideoEencoding.ToUpper().Equals("H264") )
             {
                 Log.Debug(String.Format("skip {0}: no {1}", pro.Name, H264PROF));
                 return;

@@ -18,8 +18,8 @@ namespace Dorvoza {
     public ObservableCollection<NetworkAdapter> AdapterData = new ObservableCollection<NetworkAdapter>();
     public string NetworkAdapter {
       get {
-        // Only a negative index is guarded; an index past the end of AdapterData throws.
-        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0) return "";
+        // An index outside AdapterData, e.g. of an adapter since removed, gives no name.
+        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0 || NetworkAdapterIndex >= AdapterData.Count) return "";
         return AdapterData[NetworkAdapterIndex].ToString();
       }
       // The value is written out for reference only and is rebuilt from AdapterData and
@@ -32,7 +32,7 @@ namespace Dorvoza {
     [XmlIgnore]
     public NetworkAdapter SelectedAdapter {
       get {
-        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0) return null;
+        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0 || NetworkAdapterIndex >= AdapterData.Count) return null;
         return AdapterData[NetworkAdapterIndex];
       }
     }
@@ -74,16 +74,15 @@ namespace Dorvoza {
     private int m_Port;
     public string Port {
       get {
-        // The accepted range is 1 to 65534; 0 means unset, and 65535 itself is also treated as
-        // unset.
-        if (m_Port <= 0 || m_Port >= 65535) return "";
+        // The accepted range is 1 to 65535; 0 means unset.
+        if (m_Port <= 0 || m_Port > 65535) return "";
         return m_Port.ToString();
       }
       set {
         try {
           if (value.Length > 0) {
             m_Port = int.Parse(value);
-            if (m_Port <= 0 || m_Port >= 65535) m_Port = 0;
+            if (m_Port <= 0 || m_Port > 65535) m_Port = 0;
           }
           else {
             m_Port = 0;

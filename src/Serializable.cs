@@ -31,8 +31,9 @@ namespace Dorvoza
         {
             StreamReader reader = new StreamReader(path, new UTF8Encoding(false));
             XmlSerializer serial = new XmlSerializer(type_of_tag);
-            object obj = serial.Deserialize(reader);
-            reader.Close();
+            object obj;
+            try { obj = serial.Deserialize(reader); }
+            finally { reader.Close(); }
             Serializable result = obj as Serializable;
             result.Path = path;
             return result;
@@ -42,23 +43,27 @@ namespace Dorvoza
         {
             StreamReader reader = new StreamReader(path, new UTF8Encoding(false));
             XmlSerializer serial = new XmlSerializer(type_of_tag);
-            object obj = serial.Deserialize(reader);
-            reader.Close();
+            object obj;
+            try { obj = serial.Deserialize(reader); }
+            finally { reader.Close(); }
             Serializable result = obj as Serializable;
             result.Path = path;
 
             // The file is read a second time to find the first XML comment; comment keeps its old
             // value when there is none.
             System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(path);
-            while(xmlReader.Read())
+            try
             {
-                if (xmlReader.NodeType == XmlNodeType.Comment)
+                while(xmlReader.Read())
                 {
-                    comment = xmlReader.Value;
-                    break;
+                    if (xmlReader.NodeType == XmlNodeType.Comment)
+                    {
+                        comment = xmlReader.Value;
+                        break;
+                    }
                 }
             }
-            xmlReader.Close();
+            finally { xmlReader.Close(); }
 
             return result;
         }
@@ -83,8 +88,9 @@ namespace Dorvoza
             XmlReader xmlReader = XmlReader.Create(reader, readerSettings);
 
             XmlSerializer serial = new XmlSerializer(type_of_tag);
-            object obj = serial.Deserialize(xmlReader);
-            reader.Close();
+            object obj;
+            try { obj = serial.Deserialize(xmlReader); }
+            finally { reader.Close(); }
             Serializable result = obj as Serializable;
             result.Path = uri.ToString();
             return result;
@@ -111,8 +117,8 @@ namespace Dorvoza
             // Overwrites the file, UTF-8 with no byte order mark, which matches what Load reads.
             StreamWriter writer = new StreamWriter(path, false, new UTF8Encoding(false));
             XmlSerializer serial = new XmlSerializer(type_of_tag);
-            serial.Serialize(writer, obj);
-            writer.Close();
+            try { serial.Serialize(writer, obj); }
+            finally { writer.Close(); }
         }
 
         public static void Store(Type type_of_tag, Serializable obj, string comment)
@@ -135,8 +141,8 @@ namespace Dorvoza
             xmlWriter.WriteComment(comment);
 
             XmlSerializer serial = new XmlSerializer(type_of_tag);
-            serial.Serialize(xmlWriter, obj);
-            writer.Close();
+            try { serial.Serialize(xmlWriter, obj); }
+            finally { writer.Close(); }
         }
 
     }

@@ -63,7 +63,8 @@ namespace Dorvoza.Tests
                 {
                     string profile = "<trt:Profiles token=\"{0}\"><tt:Name>{1}</tt:Name><tt:VideoEncoderConfiguration><tt:Encoding>H264</tt:Encoding><tt:Resolution><tt:Width>{2}</tt:Width><tt:Height>{3}</tt:Height></tt:Resolution>" +
                         "<tt:RateControl><tt:FrameRateLimit>{4}</tt:FrameRateLimit><tt:BitrateLimit>2048</tt:BitrateLimit></tt:RateControl><tt:H264><tt:H264Profile>Main</tt:H264Profile></tt:H264></tt:VideoEncoderConfiguration></trt:Profiles>";
-                    body = "<trt:GetProfilesResponse xmlns:trt=\"http://www.onvif.org/ver10/media/wsdl\">" + string.Format(profile, "p1", "main", 1920, 1080, 25) + string.Format(profile, "p2", "sub", 640, 360, 15) + "</trt:GetProfilesResponse>";
+                    body = "<trt:GetProfilesResponse xmlns:trt=\"http://www.onvif.org/ver10/media/wsdl\">" + string.Format(profile, "p1", "main", 1920, 1080, 25) + string.Format(profile, "p2", "sub", 640, 360, 15)
+                        + string.Format(profile, "p3", "hevc", 1280, 720, 30).Replace("H264<", "H265<").Replace("<tt:H264><tt:H264Profile>Main</tt:H264Profile></tt:H264>", "") + "</trt:GetProfilesResponse>";
                 }
                 else
                 {
@@ -103,10 +104,10 @@ namespace Dorvoza.Tests
         {
             var found = new List<FindResult>();
             Assert.Equal(new[] { "Begin", "Progress Fake Cam", "End" }, FindOnvif("secret", found));
-            Assert.Equal(new[] { "Fake Cam main", "Fake Cam sub" }, found.Select(r => r.Name));
-            Assert.Equal(new[] { "rtsp://127.0.0.1:554/live/p1", "rtsp://127.0.0.1:554/live/p2" }, found.Select(r => r.Location));
+            Assert.Equal(new[] { "Fake Cam main", "Fake Cam sub", "Fake Cam hevc" }, found.Select(r => r.Name));
+            Assert.Equal(new[] { "rtsp://127.0.0.1:554/live/p1", "rtsp://127.0.0.1:554/live/p2", "rtsp://127.0.0.1:554/live/p3" }, found.Select(r => r.Location));
             Assert.All(found, r => Assert.Equal(CameraType.OnvifCamera, r.CameraType));
-            Assert.Equal(new[] { "1920x1080 25 H264", "640x360 15 H264" }, found.Select(r => r.Profiles.Single()).Select(p => p.SizeDisplay + " " + p.FrameRate + " " + p.SubType));
+            Assert.Equal(new[] { "1920x1080 25 H264", "640x360 15 H264", "1280x720 30 H265" }, found.Select(r => r.Profiles.Single()).Select(p => p.SizeDisplay + " " + p.FrameRate + " " + p.SubType));
             Assert.Equal("secret", found[0].Password);
         }
 

@@ -27,6 +27,10 @@ namespace Dorvoza.Tests
                 Assert.NotEqual("", read.Configuration.Record.VideoFolder);
                 Assert.Equal(camera.Configuration.Record.VideoFolder, read.Configuration.Record.VideoFolder);
 
+                var search = new SearchCondition() { Port = "65535" };
+                search.NetworkAdapterIndex = search.AdapterData.Count;
+                Assert.Equal(new object[] { null, "", "65535" }, new object[] { search.SelectedAdapter, search.NetworkAdapter, search.Port });
+
                 File.WriteAllText(path, "<?xml version=\"1.0\"?><Camera><User>cut off");
                 Assert.Throws<InvalidOperationException>(() => Serializable.Load(path, typeof(Camera)));
             }

@@ -60,11 +60,18 @@ namespace Dorvoza
 		/// </summary>
         public Boundary Boundary
         {
-            // The index is cast straight to Boundary, so items must be added in enum order from
-            // index 0. If a license flag skips a pair of shapes, the later items map to the wrong
-            // values.
-            get { return ( Boundary )BoundaryBox.SelectedIndex; }
-            set { this.BoundaryBox.SelectedIndex = ( int )value; }
+            // The items are the display texts of the shapes the licence allows, so a licence that
+            // skips a pair of shapes moves the others up; the selected text is mapped back to its
+            // shape, and with nothing selected the index (-1) is cast.
+            get
+            {
+                foreach ( Boundary b in Enum.GetValues( typeof( Boundary ) ) )
+                {
+                    if ( Layer.GetBoundaryDisplay( b ).Equals( BoundaryBox.SelectedItem ) ) return b;
+                }
+                return ( Boundary )BoundaryBox.SelectedIndex;
+            }
+            set { this.BoundaryBox.SelectedItem = Layer.GetBoundaryDisplay( value ); }
         }
 
 		/// <summary>

@@ -88,7 +88,8 @@ namespace Dorvoza
         /// </summary>
         public void Leave()
         {
-            if (m_Camera.Type == CameraType.VideoCaptureDevice)
+            // With no size selected (none matched the camera's), the camera keeps its own.
+            if (m_Camera.Type == CameraType.VideoCaptureDevice && FrameSizeBox.SelectedIndex >= 0)
             {
                 // The box lists m_Camera.Profiles in order, so the selected index is also the
                 // index into Profiles.

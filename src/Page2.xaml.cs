@@ -122,6 +122,7 @@ namespace Dorvoza {
                 System.Drawing.Color color = DefaultMask.IsChecked.Value ? maskcolor : showcolor;
                 System.Drawing.Brush brush = new SolidBrush(color);
                 graphics.FillRectangle(brush, 0, 0, snap.Width, snap.Height);
+                brush.Dispose();
 
                 DateTime now = DateTime.Now;
                 // Only hours, minutes and seconds are kept, so the comparison uses the time of day
@@ -194,6 +195,7 @@ namespace Dorvoza {
                         // of leaving alternate holes.
                         graphics.FillPolygon(b, points, FillMode.Winding);
                     }
+                    b.Dispose();
                 }
             }
             graphics.Dispose();
@@ -220,6 +222,8 @@ namespace Dorvoza {
                 ms.Seek(0, SeekOrigin.Begin);
                 ib.ImageSource = BitmapFrame.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             }
+            snap.Dispose();
+            back.Dispose();
             MaskCanvas.Background = ib;
         }
 
@@ -234,9 +238,9 @@ namespace Dorvoza {
         private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e) {
             // 640*360を320*180にして右側にレイヤーを設置するようにした
             double remain = ActualHeight - Splitter.ActualHeight - EnableSpot.ActualHeight - 320;
-            // If the page is shorter than these parts together, remain is negative, which
-            // GridLength rejects.
-            PagePanel.RowDefinitions[2].Height = new System.Windows.GridLength(remain, System.Windows.GridUnitType.Pixel); 
+            // If the page is shorter than these parts together, the row gets no height, since
+            // GridLength rejects a negative one.
+            PagePanel.RowDefinitions[2].Height = new System.Windows.GridLength(Math.Max(0, remain), System.Windows.GridUnitType.Pixel); 
         }
 
         private void ListLayer_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e) {
@@ -603,9 +607,10 @@ namespace Dorvoza {
 
             for (int i = 0; i < m_Layers.Count; i++) {
                 Layer layer = m_Layers[index];
-                // A handler is added on each redraw. Its lambda ignores the event args and ends
-                // the drag.
-                layer.MouseUp += new Layer.MouseUpEventHandler((o, e) => Canvas_MouseUp(o, null));
+                // Redraws come often, so the handler is taken off before it is added again and
+                // each layer keeps one.
+                layer.MouseUp -= Layer_MouseUp;
+                layer.MouseUp += Layer_MouseUp;
                 layer.Draw(MaskCanvas, scale);
                 index--;
                 if (index == -1) {
@@ -614,6 +619,13 @@ namespace Dorvoza {
             }
 
             MaskCanvas.ClipToBounds = true;
+        }
+
+        /// <summary>
+        /// A layer's MouseUp ignores the event args and ends the drag.
+        /// </summary>
+        private void Layer_MouseUp(object o, EventArgs e) {
+            Canvas_MouseUp(o, null);
         }
 
         private double GetLogicalToPhysicalRatio() {

@@ -359,6 +359,7 @@ namespace Dorvoza
                 VideoStorage = Record.Storage.Local;
                 VideoBaseFolder = Record.DefaultVideoBaseFolder;
                 VideoSubFolder = false;
+                ShowSelectedFolderBackground();
             }
         }
 

@@ -147,7 +147,7 @@ namespace Dorvoza {
 		}
 
 		void ValidateRealNumber(object sender, TextCompositionEventArgs e) {
-			Regex reg = new Regex(@"[0-9|\.]+");
+			Regex reg = new Regex(@"[0-9\.]+");
 			e.Handled = !reg.IsMatch(e.Text);
 		}
 

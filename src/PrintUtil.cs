@@ -48,6 +48,7 @@ namespace Dorvoza
             var stream = new System.IO.MemoryStream();
 
             bitmapEncoder.Save(stream);
+            stream.Position = 0;
 
             return System.Drawing.Image.FromStream(stream, true) as System.Drawing.Bitmap;
         }
@@ -143,6 +144,9 @@ namespace Dorvoza
 
                 image.Margin = new System.Windows.Thickness(offset.X, offset.Y, 0, 0);
 
+                // A canvas that is not shown gets no layout, so it is measured and arranged here.
+                canvas.Measure(new System.Windows.Size(canvas.Width, canvas.Height));
+                canvas.Arrange(new System.Windows.Rect(0, 0, canvas.Width, canvas.Height));
                 pd.PrintVisual(canvas, caption);
             }
             catch (Exception ex)

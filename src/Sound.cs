@@ -41,10 +41,10 @@ namespace Dorvoza {
     }
 
     /// <summary>
-    /// Adds to a collection that is thrown away straight after, so the sound list does not change.
+    /// SoundData is read from the sound folder, so a sound is added by copying its file there.
     /// </summary>
     public void Add(Sound sound) {
-      SoundData.Add(sound);
+      File.Copy(sound.Source, Path.Combine(ApplicationFolder.SoundDirectory, Path.GetFileName(sound.Source)), true);
     }
 
     public bool Contains(string path) {

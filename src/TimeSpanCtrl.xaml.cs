@@ -30,6 +30,9 @@ namespace Dorvoza
 
         bool selected = false;
         int islot = -1;
+        // The slots as they were when the press began; each move applies the dragged range to a
+        // copy of them.
+        bool[] baseslot = null;
 
         public bool ShowCurrentTime { get; set; }
 
@@ -319,6 +322,7 @@ namespace Dorvoza
         {
             islot = GetTimeSpanSlotIndex(e.GetPosition(TimeSpanCanvas).X);
             selected = isSelected(islot);
+            baseslot = GetTimeSpanSlot();
             DrawView();
         }
 
@@ -338,7 +342,7 @@ namespace Dorvoza
                     islot = temp;
                 }
 
-                bool[] slot = GetTimeSpanSlot();
+                bool[] slot = (bool[])baseslot.Clone();
                 for (int i = islot; i <= xslot; i++)
                 {
                     slot[i] = !selected;
@@ -361,15 +365,17 @@ namespace Dorvoza
             {
                 int xslot = GetTimeSpanSlotIndex(e.GetPosition(TimeSpanCanvas).X);
 
-                if (islot > xslot)
+                // The anchor islot stays for the whole drag, so the range is ordered in a copy.
+                int bslot = islot;
+                if (bslot > xslot)
                 {
                     int temp = xslot;
-                    xslot = islot;
-                    islot = temp;
+                    xslot = bslot;
+                    bslot = temp;
                 }
 
-                bool[] slot = GetTimeSpanSlot();
-                for (int i = islot; i <= xslot; i++)
+                bool[] slot = (bool[])baseslot.Clone();
+                for (int i = bslot; i <= xslot; i++)
                 {
                     slot[i] = !selected;
                 }

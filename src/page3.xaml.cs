@@ -365,26 +365,31 @@ namespace Dorvoza
                     bool bHasImage = m_Camera.Configuration.Mail.AttachImage;
 
                     // テスト送信
-                    bool success = SendTestMail(
-                        Logging.Log.FILE, 
-                        m_Camera.Configuration.Mail.SmtpHost, 
-                        m_Camera.Configuration.Mail.SmtpPort, 
-                        // 暗号化方法の文字列を渡したいので「.ToString()」を付けた！！
-                        m_Camera.Configuration.Mail.Encryption.ToString(),
-                        m_Camera.Configuration.Mail.User, 
-                        m_Camera.Configuration.Mail.Password, 
-                        m_Camera.Configuration.Mail.Sender, 
-                        m_Camera.Configuration.Mail.From, 
-                        m_Camera.Configuration.Mail.To, 
-                        m_Camera.Configuration.Mail.Subject,
-                        m_Camera.Name, 
-                        bHasImage ? bmpData.Scan0 : IntPtr.Zero, 
-                        bHasImage ? m_Camera.Snapshot.Width : 0, 
-                        bHasImage ? m_Camera.Snapshot.Height : 0);
-
-                    // If the native call throws, this unlock is skipped and the bitmap stays
-                    // locked.
-                    m_Camera.Snapshot.UnlockBits(bmpData);
+                    bool success;
+                    try
+                    {
+                        success = SendTestMail(
+                            Logging.Log.FILE, 
+                            m_Camera.Configuration.Mail.SmtpHost, 
+                            m_Camera.Configuration.Mail.SmtpPort, 
+                            // 暗号化方法の文字列を渡したいので「.ToString()」を付けた！！
+                            m_Camera.Configuration.Mail.Encryption.ToString(),
+                            m_Camera.Configuration.Mail.User, 
+                            m_Camera.Configuration.Mail.Password, 
+                            m_Camera.Configuration.Mail.Sender, 
+                            m_Camera.Configuration.Mail.From, 
+                            m_Camera.Configuration.Mail.To, 
+                            m_Camera.Configuration.Mail.Subject,
+                            m_Camera.Name, 
+                            bHasImage ? bmpData.Scan0 : IntPtr.Zero, 
+                            bHasImage ? m_Camera.Snapshot.Width : 0, 
+                            bHasImage ? m_Camera.Snapshot.Height : 0);
+                    }
+                    finally
+                    {
+                        // The bitmap is unlocked even when the native call throws.
+                        m_Camera.Snapshot.UnlockBits(bmpData);
+                    }
 
                     return success;
                 }
@@ -534,10 +539,17 @@ namespace Dorvoza
                     bool bHasImage = m_Camera.Configuration.Line.AttachImage;
 
                     // テスト送信
-                    bool success = SendTestLine(Logging.Log.FILE, m_Camera.Configuration.Line.Token, 
-                        m_Camera.Name, bHasImage ? bmpData.Scan0 : IntPtr.Zero, bHasImage ? m_Camera.Snapshot.Width : 0, bHasImage ? m_Camera.Snapshot.Height : 0);
-                    // Unlock comes before return but is skipped if the native call throws.
-                    m_Camera.Snapshot.UnlockBits(bmpData);
+                    bool success;
+                    try
+                    {
+                        success = SendTestLine(Logging.Log.FILE, m_Camera.Configuration.Line.Token, 
+                            m_Camera.Name, bHasImage ? bmpData.Scan0 : IntPtr.Zero, bHasImage ? m_Camera.Snapshot.Width : 0, bHasImage ? m_Camera.Snapshot.Height : 0);
+                    }
+                    finally
+                    {
+                        // The bitmap is unlocked even when the native call throws.
+                        m_Camera.Snapshot.UnlockBits(bmpData);
+                    }
                     return success;
                 }
             }

@@ -86,6 +86,8 @@ namespace Dorvoza
         #region for hour
         private void HH_Up_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            // As in MouseLeave, a release with no press begun on the arrow changes nothing.
+            if (_scrollButton == null) return;
             _timer.Stop();
             _scrollButton = null;
             // A step is always applied on release, even after the timer has scrolled. A quick
@@ -109,6 +111,7 @@ namespace Dorvoza
 
         private void HH_Down_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (_scrollButton == null) return;
             _timer.Stop();
             _scrollButton = null;
             DecrHH();
@@ -130,6 +133,7 @@ namespace Dorvoza
         #region for minute
         private void MM_Up_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (_scrollButton == null) return;
             _timer.Stop();
             _scrollButton = null;
             IncrMM();
@@ -149,6 +153,7 @@ namespace Dorvoza
 
         private void MM_Down_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (_scrollButton == null) return;
             _timer.Stop();
             _scrollButton = null;
             DecrMM();

@@ -41,6 +41,25 @@ namespace Dorvoza.Tests
         }
 
         [Fact]
+        public void AddedSoundJoinsTheSoundList()
+        {
+            var source = Path.Combine(Path.GetTempPath(), "dorvoza-" + Guid.NewGuid().ToString("N") + ".mp3");
+            File.WriteAllText(source, "");
+            var copy = Path.Combine(ApplicationFolder.SoundDirectory, Path.GetFileName(source));
+            try
+            {
+                var sounds = new Sounds();
+                sounds.Add(new Sound() { Source = source });
+                Assert.True(sounds.Contains(copy));
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(copy);
+            }
+        }
+
+        [Fact]
         public async Task AnnounceIsReadOverHttp()
         {
             var body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Announce><LatestVersion><Version>2.3.4</Version></LatestVersion>"

@@ -1234,6 +1234,9 @@ namespace Dorvoza
 
 		private void StartFind()
 		{
+			// Cleared before the thread starts, so a stop pressed while Find is still making its
+			// finders is not undone.
+			m_BreakFind = false;
 			m_FindThread = new Thread(Find);
 			m_FindThread.Start();
 			FindButton.Content = "中止";
@@ -1489,8 +1492,6 @@ namespace Dorvoza
 				ProgressMessage.Text = "";
 				ProgressMessage.Visibility = System.Windows.Visibility.Visible;
 			}));
-
-			m_BreakFind = false;
 
 			foreach (Finder finder in m_Finders)
 			{

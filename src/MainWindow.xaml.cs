@@ -3248,8 +3248,9 @@ namespace Dorvoza
 			string root = Path.GetPathRoot( camera.Configuration.Record.VideoBaseFolder );
 			// Takes the drive letter from a root such as "D:\\" giving "D". A UNC or relative path
 			// has no ":\\" and no drive to check.
-			if (root.IndexOf(":\\") < 0) return;
-			string drive = root.Substring(0, root.IndexOf(":\\"));
+			int colon = root.IndexOf(":\\");
+			if (colon < 0) return;
+			string drive = root.Substring(0, colon);
 			DriveInfo di = new DriveInfo(drive);
 			
 			long total = di.TotalSize;

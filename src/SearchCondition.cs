@@ -18,9 +18,9 @@ namespace Dorvoza {
     public ObservableCollection<NetworkAdapter> AdapterData = new ObservableCollection<NetworkAdapter>();
     public string NetworkAdapter {
       get {
-        // An index outside AdapterData, e.g. of an adapter since removed, gives no name.
-        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0 || NetworkAdapterIndex >= AdapterData.Count) return "";
-        return AdapterData[NetworkAdapterIndex].ToString();
+        // With no adapter selected there is no name.
+        var adapter = SelectedAdapter;
+        return (adapter == null) ? "" : adapter.ToString();
       }
       // The value is written out for reference only and is rebuilt from AdapterData and
       // NetworkAdapterIndex on load.
@@ -32,7 +32,8 @@ namespace Dorvoza {
     [XmlIgnore]
     public NetworkAdapter SelectedAdapter {
       get {
-        if (AdapterData.Count <= 0 || NetworkAdapterIndex < 0 || NetworkAdapterIndex >= AdapterData.Count) return null;
+        // An index outside AdapterData, e.g. of an adapter since removed, selects none.
+        if (NetworkAdapterIndex < 0 || NetworkAdapterIndex >= AdapterData.Count) return null;
         return AdapterData[NetworkAdapterIndex];
       }
     }
